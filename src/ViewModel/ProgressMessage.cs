@@ -109,7 +109,7 @@ namespace Mvvm.Core.ViewModel
         public static ProgressMessage Show(string status = null, bool indeterminant = true)
         {
             var message = new ProgressMessage(status, indeterminant);
-            message.Show();
+            ((ScreenChangeMessage) message).Show();
             return message;
         }
     }

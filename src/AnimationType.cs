@@ -1,0 +1,7 @@
+namespace Mvvm.Core
+{
+    public enum AnimationType
+    {
+        None
+    }
+}

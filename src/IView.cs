@@ -1,0 +1,7 @@
+namespace Mvvm.Core
+{
+    public interface IView
+    {
+        object DataContext { get; set; }
+    }
+}

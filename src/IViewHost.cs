@@ -1,0 +1,6 @@
+namespace Mvvm.Core
+{
+    public interface IViewHost
+    {
+    }
+}

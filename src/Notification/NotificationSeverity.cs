@@ -1,0 +1,9 @@
+namespace Mvvm.Core.Notification
+{
+    public enum NotificationSeverity
+    {
+        Success,
+        Warning,
+        Error
+    }
+}

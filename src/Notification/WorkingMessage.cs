@@ -1,0 +1,55 @@
+using System.Collections.Generic;
+using Mvvm.Core.ViewModel;
+
+namespace Mvvm.Core.Notification
+{
+    /// <summary>
+    /// The work in progress while a progress dialog is shown: sent when it shows, hidden with it.
+    /// </summary>
+    public class WorkingMessage
+    {
+        private static readonly List<WorkingMessage> Active = new List<WorkingMessage>();
+
+        private WorkingMessage(ProgressMessage message)
+        {
+            Message = message;
+        }
+
+        public static ILog Logger { get; set; }
+
+        public ProgressMessage Message { get; }
+
+        public static void Cleanup()
+        {
+            lock (Active)
+            {
+                Active.Clear();
+            }
+        }
+
+        public void Hide()
+        {
+            lock (Active)
+            {
+                if (!Active.Remove(this))
+                {
+                    return;
+                }
+            }
+
+            Logger?.DebugFormatted("Work done: {0}", Message.Status);
+        }
+
+        public static WorkingMessage Send(ProgressMessage message)
+        {
+            var workingMessage = new WorkingMessage(message);
+            lock (Active)
+            {
+                Active.Add(workingMessage);
+            }
+
+            Logger?.DebugFormatted("Working: {0}", message.Status);
+            return workingMessage;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Mvvm.Core
+{
+    public enum ScreenRequestType
+    {
+        Screen,
+        Dialog
+    }
+}

@@ -1,0 +1,103 @@
+using System;
+using Xunit;
+
+namespace Mvvm.Core.Tests
+{
+    public partial class LibraryTests
+    {
+        private ViewModelLocator Locator => _app.Locator;
+
+        [Fact]
+        public void LocatorSharesOrCreatesViewModelsPerContextAndCleansAContext()
+        {
+            var orders = new ViewContext("Orders");
+            Locator.Bind<IOrderViewModel, OrderViewModel>();
+            var created = 0;
+
+            var shared = Locator.GetFromKernel<IOrderViewModel>(orders, false, vm => { created++; return orders; });
+
+            Assert.IsType<OrderViewModel>(shared);
+            Assert.Equal(1, created);
+            Assert.Same(shared, Locator.GetFromKernel<IOrderViewModel>(orders, false));
+            Assert.NotSame(shared, Locator.GetFromKernel<IOrderViewModel>(orders));
+            Assert.Equal(orders, Locator.GetViewContext(shared));
+
+            ViewContextChangedEventArgs changed = null;
+            EventHandler<ViewContextChangedEventArgs> handler = (s, e) => changed = e;
+            ViewContextHub.CurrentViewContextChanged += handler;
+            ViewContextHub.ChangeViewContext(this, orders);
+            ViewContextHub.ChangeViewContext(this, ViewContext.Application);
+            ViewContextHub.CurrentViewContextChanged -= handler;
+
+            Assert.Equal(orders, changed.Previous);
+            Assert.Equal(ViewContext.Application, changed.Current);
+
+            ViewContextHub.CleanViewContext(this, orders);
+
+            Assert.Equal(1, ((OrderViewModel) shared).CleanupCount);
+            Assert.Null(Locator.GetViewContext(shared));
+        }
+
+        [Fact]
+        public void LocatorContextRules()
+        {
+            var none = Locator.GetFromKernel<OrderViewModel>(ViewContext.None);
+            Assert.Null(Locator.GetViewContext(none));
+
+            Assert.Throws<InvalidOperationException>(() => Locator.GetFromKernel<OrderViewModel>(ViewContext.Any));
+
+            var stored = Locator.GetFromKernel<OrderViewModel>(ViewContext.Any, true, vm => ViewContext.CleanOnMain);
+            Assert.Equal(ViewContext.CleanOnMain, Locator.GetViewContext(stored));
+            Assert.Same(stored, Locator.GetFromKernel<OrderViewModel>(ViewContext.Any, true, vm => ViewContext.CleanOnMain));
+
+            // Hiding the last screen cleans CleanOnMain.
+            var message = new ScreenChangeMessage<HomeViewModel>(ViewContext.Application);
+            message.Show();
+            message.Hide();
+
+            Assert.Equal(1, stored.CleanupCount);
+            Assert.Null(Locator.GetViewContext(stored));
+        }
+
+        [Fact]
+        public void FactoryFindsViewsByRegistrationOrConvention()
+        {
+            var factory = _app.Factory;
+            factory.Register<ReportViewModel, PageView>();
+            factory.Register<ReportViewModel, PageView>();
+
+            Assert.Throws<InvalidOperationException>(() => factory.Register<ReportViewModel, HomeView>());
+            Assert.Equal(typeof(PageView), factory.GetViewType(new ReportViewModel()));
+            Assert.IsType<PageView>(factory.GetViewForViewModel<ReportViewModel>());
+            Assert.Equal(typeof(HomeView), factory.GetViewType(new HomeViewModel()));
+            Assert.IsType<HomeView>(factory.GetView(new HomeViewModel()));
+            Assert.IsType<HomeView>(factory.GetView<HomeView>());
+
+            var wrapper = Assert.IsType<ViewWrapper>(factory.GetViewForViewModel<OrderViewModel>());
+            var view = Assert.IsType<OrderView>(wrapper.View);
+            wrapper.DataContext = "bound";
+            Assert.Equal("bound", view.DataContext);
+        }
+
+        [Fact]
+        public void FactoryLogsAViewModelWithoutAView()
+        {
+            Assert.Null(_app.Factory.GetViewForViewModel<IOrderViewModel>());
+            Assert.Contains(_app.Log.Lines, l => l.StartsWith("Error Failed to find view for"));
+        }
+
+        [Fact]
+        public void LocatorDisposeCleansItsViewModelsAndLeavesTheHubs()
+        {
+            var cached = Locator.GetFromKernel<OrderViewModel>(ViewContext.Application);
+            var disposed = _app.Container.DisposeCount;
+
+            Locator.Dispose();
+            new ScreenChangeMessage<PageViewModel>(ViewContext.Application).Show();
+
+            Assert.Equal(1, cached.CleanupCount);
+            Assert.True(_app.Container.DisposeCount > disposed);
+            Assert.Empty(Presenter.Calls);
+        }
+    }
+}

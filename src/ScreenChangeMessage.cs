@@ -186,7 +186,7 @@ namespace Mvvm.Core
         public static ScreenChangeMessage<T> Show<T>(ViewContext context, T viewModel = null)
             where T : ViewModelBase, IScreenViewModel
         {
-            var sc = new ScreenChangeMessage<T>(context);
+            var sc = new ScreenChangeMessage<T>(viewModel, context);
             sc.Show();
             return sc;
         }

@@ -83,7 +83,7 @@ namespace Mvvm.Core
 		/// </summary>
 		public ScreenChangeMessage CurrentScreen => _currentDialog?.Message ?? Current?.Message;
 
-		public bool HasDialog => Current != null;
+		public bool HasDialog => _currentDialog != null;
 
 		public bool HasView
 		{
@@ -299,7 +299,7 @@ namespace Mvvm.Core
 				ScreenRequest nextRequestMessage = GetNextDialogMessage();
 				if (nextRequestMessage != null)
 				{
-					ShowDialog(nextRequestMessage);
+					InternalShowView(nextRequestMessage, true);
 				}
 				return true;
 			}
@@ -353,19 +353,18 @@ namespace Mvvm.Core
 					_presenter.HideView(screenRequest);
 
 					ScreenRequest nextRequestMessage = GetNextMessage();
+					// While navigating home, the queued screens above home are hidden without being
+					// shown, and home, the last one queued, is shown again unless HomeIsOnStack is false.
+					while (navigatingHome && nextRequestMessage != null &&
+					       (!HomeIsOnStack || _messages.Values.Any(m => m.Count > 0)))
+					{
+						HideView(nextRequestMessage, true);
+						nextRequestMessage = GetNextMessage();
+					}
+
 					if (nextRequestMessage != null)
 					{
-						// While navigating home, the next screen is hidden recursively instead of
-						// shown. This stops once only home would remain.
-						if (navigatingHome)
-						{
-							if (!HomeIsOnStack || ViewStackCount > 1)
-								HideView(nextRequestMessage, true);
-						}
-						else
-						{
-							InternalShowView(nextRequestMessage, true);
-						}
+						InternalShowView(nextRequestMessage, true);
 					}
 					else
 					{
@@ -381,7 +380,7 @@ namespace Mvvm.Core
 			{
 				InvalidateCommands();
 				RaiseScreenChanged();
-				screenRequest.Message.OnHidden(this);
+				screenRequest.OnHidden(this);
 			}
 		}
 
@@ -581,6 +580,10 @@ namespace Mvvm.Core
 					_logger.Debug("Navigating view host back");
 					NavigateBack();
 				}
+			}
+			else
+			{
+				InvalidateCommands();
 			}
 		}
 

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using Mvvm.Core.Notification;
 using Xunit;
 
@@ -22,6 +24,34 @@ namespace Mvvm.Core.Tests
             Assert.Same(message.View, Presenter.LastView);
             Assert.Same(message.ViewModel, message.View.DataContext);
             Assert.Same(message, Host.CurrentScreen);
+
+            var given = new PageViewModel();
+            var page = ScreenChangeMessage.Show(ViewContext.Application, given);
+
+            Assert.Same(given, page.ViewModel);
+            Assert.Same(given, page.View.DataContext);
+        }
+
+        [Fact]
+        public void HideEndsTheScreenAndShowsTheQueuedOneAgain()
+        {
+            var home = new ScreenChangeMessage<HomeViewModel>(ViewContext.Application);
+            var page = new ScreenChangeMessage<PageViewModel>(ViewContext.Application);
+            var showing = new List<bool>();
+            var hidden = 0;
+            page.IsShowingChanged += (s, e) => showing.Add(page.IsShowing);
+            page.Hidden += (s, e) => hidden++;
+            home.Show();
+            page.Show();
+
+            page.Hide();
+
+            Assert.False(page.IsShowing);
+            Assert.Equal(new[] {true, false}, showing);
+            Assert.Equal(1, hidden);
+            Assert.Same(home, Host.CurrentScreen);
+            Assert.True(home.IsReshow);
+            Assert.Equal(new[] {"HideView:PageView", "ShowView:HomeView:reshow"}, Presenter.Calls.GetRange(2, 2));
         }
 
         [Fact]
@@ -85,12 +115,108 @@ namespace Mvvm.Core.Tests
             Assert.Equal(new ScreenChangeMessage[] {normal, low, screen}, Host.Stack);
             Assert.Equal(new[] {"ShowView:HomeView", "ShowDialog:DialogView"}, Presenter.Calls);
             Assert.True(normal.IsShowing);
+            Assert.True(Host.HasDialog);
 
             normal.Hide();
 
             Assert.Same(low, Host.CurrentScreen);
             Assert.Equal(new[] {"HideDialog:DialogView", "ShowDialog:PageView"}, Presenter.Calls.GetRange(2, 2));
+            Assert.False(normal.IsShowing);
+            Assert.True(low.IsShowing);
+
+            low.Hide();
+
+            Assert.False(Host.HasDialog);
+            Assert.Same(screen, Host.CurrentScreen);
             Assert.True(screen.IsShowing);
+        }
+
+        [Fact]
+        public void BackHidesTheVisibleScreenUnlessItsViewModelHandlesIt()
+        {
+            var home = new ScreenChangeMessage<HomeViewModel>(ViewContext.Application);
+            var page = new ScreenChangeMessage<PageViewModel>(ViewContext.Application);
+            var dialog = new ScreenChangeMessage<DialogViewModel>(ViewContext.Application) {Type = ScreenRequestType.Dialog};
+            home.Show();
+            page.Show();
+            dialog.Show();
+
+            Host.NavigateBackCommand.Execute(null);
+
+            Assert.False(dialog.IsShowing);
+            Assert.Same(page, Host.CurrentScreen);
+
+            page.ViewModel.HandlesBack = true;
+            BackNavigationArgs.RequestNavigateBack();
+
+            Assert.Equal(1, page.ViewModel.BackRequests);
+            Assert.True(page.IsShowing);
+
+            page.ViewModel.HandlesBack = false;
+            BackNavigationArgs.RequestNavigateBack();
+
+            Assert.False(page.IsShowing);
+            Assert.Same(home, Host.CurrentScreen);
+        }
+
+        [Fact]
+        public void BackCommandFollowsPreventionTheOverlayAndInvalidation()
+        {
+            var page = new ScreenChangeMessage<PageViewModel>(ViewContext.Application) {IsBackPrevented = true};
+            var back = Host.NavigateBackCommand;
+            var changes = 0;
+            EventHandler handler = (s, e) => changes++;
+            page.Show();
+
+            Assert.False(back.CanExecute(null));
+            page.IsBackPrevented = false;
+            Assert.True(back.CanExecute(null));
+
+            back.CanExecuteChanged += handler;
+            page.ViewModel.RaiseBackChanged();
+            back.CanExecuteChanged -= handler;
+            Assert.Equal(1, changes);
+
+            UserNotification.Send("Saved", null, NotificationSeverity.Success, NotificationPriority.Normal);
+            Assert.False(back.CanExecute(null));
+            BackNavigationArgs.RequestNavigateBack();
+            Assert.True(page.IsShowing);
+
+            page.IsBackRequired = true;
+            Assert.True(back.CanExecute(null));
+        }
+
+        [Fact]
+        public void NavigateHomeHidesEveryScreenAboveTheFirst()
+        {
+            var home = new ScreenChangeMessage<HomeViewModel>(ViewContext.Application);
+            var pages = Enumerable.Range(0, 3).Select(i => new ScreenChangeMessage<PageViewModel>(ViewContext.Application)).ToList();
+            var hidden = 0;
+            home.Show();
+            foreach (var page in pages)
+            {
+                page.Hidden += (s, e) => hidden++;
+                page.Show();
+            }
+
+            Presenter.Calls.Clear();
+
+            Assert.True(Host.NavigateHome());
+
+            Assert.Equal(new[] {"HideView:PageView", "ShowView:HomeView:reshow"}, Presenter.Calls);
+            Assert.Same(home, Host.CurrentScreen);
+            Assert.True(home.IsShowing);
+            Assert.Equal(3, hidden);
+            Assert.All(pages, p => Assert.False(p.IsShowing));
+            Assert.Equal(1, Host.ViewStackCount);
+
+            pages[0].Show();
+            Host.HomeIsOnStack = false;
+
+            Assert.True(Host.NavigateHome());
+
+            Assert.Equal(0, Host.ViewStackCount);
+            Assert.False(home.IsShowing);
         }
 
         [Fact]

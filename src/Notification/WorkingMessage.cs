@@ -9,15 +9,14 @@ namespace Mvvm.Core.Notification
     public class WorkingMessage
     {
         private static readonly List<WorkingMessage> Active = new List<WorkingMessage>();
+        private readonly ProgressMessage _message;
 
         private WorkingMessage(ProgressMessage message)
         {
-            Message = message;
+            _message = message;
         }
 
         public static ILog Logger { get; set; }
-
-        public ProgressMessage Message { get; }
 
         public static void Cleanup()
         {
@@ -37,7 +36,7 @@ namespace Mvvm.Core.Notification
                 }
             }
 
-            Logger?.DebugFormatted("Work done: {0}", Message.Status);
+            Logger?.DebugFormatted("Work done: {0}", _message.Status);
         }
 
         public static WorkingMessage Send(ProgressMessage message)

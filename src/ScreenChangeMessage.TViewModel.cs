@@ -46,6 +46,8 @@ namespace Mvvm.Core
             base.OnShow(viewHost, viewModel, isReshow);
             // Runs after base.OnShow, so if the cast throws, IsShowing is already true.
             ViewModel = (T) viewModel;
+            // A subclass whose view model takes the subclass, such as ProgressMessage, loads it itself.
+            (ViewModel as IScreenViewModel<ScreenChangeMessage<T>>)?.OnLoad(this);
         }
     }
 }

@@ -161,14 +161,19 @@ namespace Mvvm.Core
 		}
 
 		/// <summary>
-		/// This is the count NavigateHome drives down: the current screen, a visible notification
-		/// overlay and every queued screen and dialog.
+		/// This is the count NavigateHome drives down: the current screen, the visible dialog, a
+		/// visible notification overlay and every queued screen and dialog.
 		/// </summary>
 		public int ViewStackCount
 		{
 			get
 			{
 				int viewCount = Current != null ? 1 : 0;
+
+				if (_currentDialog != null)
+				{
+					viewCount++;
+				}
 
 				if (_notifications.IsVisible)
 				{

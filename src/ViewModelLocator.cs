@@ -19,6 +19,11 @@ namespace Mvvm.Core
 
         public ViewModelLocator(IAppServiceContainer container)
         {
+            // Container is static, so a second locator throws here, before it subscribes to the
+            // hubs or touches any other static state.
+            if (Container != null)
+                throw new InvalidOperationException("Only 1 View Model locator instance should be created.");
+
             Logger = container.Get<ILog>();
 
             ViewContextHub.ViewContextCleaning += WhenViewContextIsCleaning;
@@ -26,11 +31,6 @@ namespace Mvvm.Core
             ScreenChangerHub.HideScreenRequested += WhenHideScreenRequested;
 
             WorkingMessage.Logger = Logger;
-
-            // Container is static, so a second locator throws here; it is assigned only after this
-            // check passes.
-            if (Container != null)
-                throw new InvalidOperationException("Only 1 View Model locator instance should be created.");
 
             Container = container;
         }
@@ -186,12 +186,11 @@ namespace Mvvm.Core
                 if (onCreateAction == null)
                     throw new InvalidOperationException("If the ANY context is being used it must provide an on create action that returns the default view context.  The context is not assumed.");
 
-                // For Any, onCreateAction runs here to pick the storage context and runs again
-                // below.
+                // For Any, onCreateAction runs once, here, and its result picks the storage context.
                 key = new ViewModelKey(onCreateAction.Invoke(viewModel), token, viewModelType); //viewmodelType is used in key, not requestType
             }
-
-            onCreateAction?.Invoke(viewModel);
+            else
+                onCreateAction?.Invoke(viewModel);
 
             _viewModels.Add(key, viewModel);
 

@@ -46,9 +46,12 @@ namespace Mvvm.Core.Tests
 
             Assert.Throws<InvalidOperationException>(() => Locator.GetFromKernel<OrderViewModel>(ViewContext.Any));
 
-            var stored = Locator.GetFromKernel<OrderViewModel>(ViewContext.Any, true, vm => ViewContext.CleanOnMain);
+            var creates = 0;
+            Func<OrderViewModel, ViewContext> onCreate = vm => { creates++; return ViewContext.CleanOnMain; };
+            var stored = Locator.GetFromKernel(ViewContext.Any, true, onCreate);
             Assert.Equal(ViewContext.CleanOnMain, Locator.GetViewContext(stored));
-            Assert.Same(stored, Locator.GetFromKernel<OrderViewModel>(ViewContext.Any, true, vm => ViewContext.CleanOnMain));
+            Assert.Same(stored, Locator.GetFromKernel(ViewContext.Any, true, onCreate));
+            Assert.Equal(1, creates);
 
             // Hiding the last screen cleans CleanOnMain.
             var message = new ScreenChangeMessage<HomeViewModel>(ViewContext.Application);
@@ -89,6 +92,13 @@ namespace Mvvm.Core.Tests
         [Fact]
         public void LocatorDisposeCleansItsViewModelsAndLeavesTheHubs()
         {
+            Assert.Throws<InvalidOperationException>(() => new ViewModelLocator(_app.Container));
+            var dialog = new ScreenChangeMessage<DialogViewModel>(ViewContext.Application) {Type = ScreenRequestType.Dialog};
+            dialog.Show();
+            Assert.Equal(new[] {"ShowDialog:DialogView"}, Presenter.Calls);
+            dialog.Hide();
+            Presenter.Calls.Clear();
+
             var cached = Locator.GetFromKernel<OrderViewModel>(ViewContext.Application);
             var disposed = _app.Container.DisposeCount;
 

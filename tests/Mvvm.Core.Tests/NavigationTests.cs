@@ -19,7 +19,7 @@ namespace Mvvm.Core.Tests
             Assert.Equal(invokes + 1, _app.App.InvokeCount);
             Assert.Equal(new[] {"ShowView:HomeView"}, Presenter.Calls);
             Assert.True(message.IsShowing);
-            Assert.NotNull(message.ViewModel);
+            Assert.Same(message, message.ViewModel.Loaded);
             Assert.IsType<HomeView>(message.View);
             Assert.Same(message.View, Presenter.LastView);
             Assert.Same(message.ViewModel, message.View.DataContext);
@@ -209,6 +209,15 @@ namespace Mvvm.Core.Tests
             Assert.Equal(3, hidden);
             Assert.All(pages, p => Assert.False(p.IsShowing));
             Assert.Equal(1, Host.ViewStackCount);
+
+            var dialog = new ScreenChangeMessage<DialogViewModel>(ViewContext.Application) {Type = ScreenRequestType.Dialog};
+            dialog.Show();
+
+            Assert.True(Host.NavigateHome());
+
+            Assert.False(Host.HasDialog);
+            Assert.False(dialog.IsShowing);
+            Assert.Same(home, Host.CurrentScreen);
 
             pages[0].Show();
             Host.HomeIsOnStack = false;

@@ -6,9 +6,9 @@ namespace Mvvm.Core.Tests
     // View models stay internal, so the name convention's scan of this assembly finds only views.
     internal class HomeViewModel : ScreenViewModel<ScreenChangeMessage<HomeViewModel>>
     {
-        public override void OnLoad(ScreenChangeMessage<HomeViewModel> message)
-        {
-        }
+        public ScreenChangeMessage<HomeViewModel> Loaded { get; private set; }
+
+        public override void OnLoad(ScreenChangeMessage<HomeViewModel> message) => Loaded = message;
     }
 
     internal class DialogViewModel : ScreenViewModel<ScreenChangeMessage<DialogViewModel>>
@@ -113,23 +113,7 @@ namespace Mvvm.Core.Tests
 
 namespace Mvvm.Core.Tests
 {
-    /// <summary>
-    /// Loads its wizard when shown, as ProgressMessage loads its view model.
-    /// </summary>
-    internal class WizardMessage : ScreenChangeMessage<OrderWizardViewModel>
-    {
-        public WizardMessage() : base(ViewContext.None)
-        {
-        }
-
-        protected override void OnShow(IViewNavigation viewHost, ViewModelBase viewModel, bool isReshow)
-        {
-            base.OnShow(viewHost, viewModel, isReshow);
-            ViewModel.OnLoad(this);
-        }
-    }
-
-    internal class OrderWizardViewModel : WizardViewModel<WizardMessage, OrderStep>
+    internal class OrderWizardViewModel : WizardViewModel<ScreenChangeMessage<OrderWizardViewModel>, OrderStep>
     {
     }
 

@@ -10,7 +10,7 @@ namespace Mvvm.Core.Tests
         [Fact]
         public void WizardFollowsItsStepsAndHidesOnOkOrClose()
         {
-            var message = new WizardMessage();
+            var message = new ScreenChangeMessage<OrderWizardViewModel>(ViewContext.None);
             message.Show();
             var wizard = message.ViewModel;
             var first = new OrderStep {CanNext = true};

@@ -128,8 +128,8 @@ namespace Mvvm.Core
                     {
                         // Prefix match first, then substring. The first exported type in
                         // enumeration order wins, so "OrderView" also matches "OrderViewHeader" if
-                        // it comes first.
-                        if (t1.Name.StartsWith(lookZone))
+                        // it comes first; the view model itself, which matches too, is skipped.
+                        if (t1.Name.StartsWith(lookZone) && t1 != viewModelType)
                         {
                             type = t1;
                             break;
@@ -140,7 +140,7 @@ namespace Mvvm.Core
                     {
                         foreach (var t in assembly.ExportedTypes)
                         {
-                            if (t.Name.Contains(lookZone))
+                            if (t.Name.Contains(lookZone) && t != viewModelType)
                             {
                                 type = t;
                                 break;

@@ -161,8 +161,8 @@ namespace Mvvm.Core
 		}
 
 		/// <summary>
-		/// This is the count NavigateHome drives down: the current screen, the visible dialog, a
-		/// visible notification overlay and every queued screen and dialog.
+		/// This is the count NavigateHome drives down, all but the overlay: the current screen, the
+		/// visible dialog, a visible notification overlay and every queued screen and dialog.
 		/// </summary>
 		public int ViewStackCount
 		{
@@ -285,7 +285,7 @@ namespace Mvvm.Core
 					                      "Received a hide message from {0}:{1}:{2} that wasn't found and isn't currently visible. {3} exist",
 					                      screenRequest.Message, screenRequest.Message.GetHashCode(),
 					                      screenRequest.Message.GetViewModelType().Name,
-					                      _messages[screenRequest.Message.Priority].Count);
+					                      _dialogMessages[screenRequest.Message.Priority].Count);
 				}
 				else
 				{
@@ -538,8 +538,9 @@ namespace Mvvm.Core
 		{
 			BackNavigationArgs args = new BackNavigationArgs();
 			int retryCount = 0;
-			// This stops at one remaining view when home stays on the stack, otherwise at none.
-			while (ViewStackCount > (HomeIsOnStack ? 1 : 0))
+			// This stops at one remaining view when home stays on the stack, otherwise at none; the
+			// notification overlay is not hidden by back navigation, so it is not counted.
+			while (ViewStackCount - (IsNotificationVisible ? 1 : 0) > (HomeIsOnStack ? 1 : 0))
 			{
 				bool? result = NavigateBack(args, true);
 				if (result == false)

@@ -187,7 +187,7 @@ namespace Mvvm.Core
                     throw new InvalidOperationException("If the ANY context is being used it must provide an on create action that returns the default view context.  The context is not assumed.");
 
                 // For Any, onCreateAction runs once, here, and its result picks the storage context.
-                key = new ViewModelKey(onCreateAction.Invoke(viewModel), token, viewModelType); //viewmodelType is used in key, not requestType
+                key = new ViewModelKey(onCreateAction.Invoke(viewModel), token, requestType);
             }
             else
                 onCreateAction?.Invoke(viewModel);

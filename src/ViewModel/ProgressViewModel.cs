@@ -28,12 +28,12 @@ namespace Mvvm.Core.ViewModel
         /// <summary>
         ///     Indicates the this progress dialog has a cancel button
         /// </summary>
-        public bool HasCancelCommand => CancelCommand != null;
+        public bool HasCancelCommand => Message?.AllowsCancellation ?? false;
 
         /// <summary>
         ///     Indicates that there is status available.
         /// </summary>
-        public bool HasStatus => Status != null;
+        public bool HasStatus => Message?.HasStatus ?? false;
 
         /// <summary>
         ///     Gets/Sets if the progress is indeterminant or not. Indeterminent progress will not show a progress value
@@ -136,7 +136,7 @@ namespace Mvvm.Core.ViewModel
         }
 
         private void WhenCancellationExecutionChanges(object sender, EventArgs e) =>
-            _cancelCommand.RaiseCanExecuteChanged();
+            _cancelCommand?.RaiseCanExecuteChanged();
 
         private void WhenProgressChanged(object sender, ProgressChangedEventArgs e)
         {

@@ -469,21 +469,23 @@ namespace Mvvm.Core.ViewModel
                             break;
                         }
                     }
-                    // Runs on a pool thread, so IsOut is changed off the UI thread here.
-                    if (notification == this.Current?.Notification || this._lastToast == notification)
-                    {
-                        this.IsOut = false;
-                    }
+                    // The toasts are read and changed on the UI thread, where they are inserted.
+                    System.Mvvm.Current.BeginInvokeOnUI(() => {
+                        if (notification == this.Current?.Notification || this._lastToast == notification)
+                        {
+                            this.IsOut = false;
+                        }
 
-                    if (RemoveOnDismiss) {
-                        // dismiss the toast after the given timeout
-                        foreach (var toast in this.Toasts.ToArray()) {
-                            if (toast.Notification == notification) {
-                                this.RemoveToast(toast);
-                                break;
+                        if (RemoveOnDismiss) {
+                            // dismiss the toast after the given timeout
+                            foreach (var toast in this.Toasts.ToArray()) {
+                                if (toast.Notification == notification) {
+                                    this.RemoveToast(toast);
+                                    break;
+                                }
                             }
                         }
-                    }
+                    });
                 });
             }
         }

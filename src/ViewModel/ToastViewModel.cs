@@ -84,6 +84,7 @@ namespace Mvvm.Core.ViewModel {
         private void WhenNotificationChanges(object sender, EventArgs e) {
             this.RaisePropertyChanged(() => this.Caption);
             this.RaisePropertyChanged(() => this.Message);
+            this.RaisePropertyChanged(() => this.IsMessageUnique);
         }
         /// <summary>
         /// Dismissing the notification itself goes through the same path as the Remove command, so

@@ -60,6 +60,12 @@ namespace Mvvm.Core.Tests
 
             Assert.Equal(1, stored.CleanupCount);
             Assert.Null(Locator.GetViewContext(stored));
+
+            // Any finds a shared view model of a mapped type again.
+            Locator.Bind<IOrderViewModel, OrderViewModel>();
+            Func<IOrderViewModel, ViewContext> onMappedCreate = vm => ViewContext.CleanOnMain;
+            var mapped = Locator.GetFromKernel(ViewContext.Any, false, onMappedCreate);
+            Assert.Same(mapped, Locator.GetFromKernel(ViewContext.Any, false, onMappedCreate));
         }
 
         [Fact]
@@ -73,6 +79,7 @@ namespace Mvvm.Core.Tests
             Assert.Equal(typeof(PageView), factory.GetViewType(new ReportViewModel()));
             Assert.IsType<PageView>(factory.GetViewForViewModel<ReportViewModel>());
             Assert.Equal(typeof(HomeView), factory.GetViewType(new HomeViewModel()));
+            Assert.Equal(typeof(InvoiceView), factory.GetViewType(new InvoiceViewModel()));
             Assert.IsType<HomeView>(factory.GetView(new HomeViewModel()));
             Assert.IsType<HomeView>(factory.GetView<HomeView>());
 
@@ -86,6 +93,7 @@ namespace Mvvm.Core.Tests
         public void FactoryLogsAViewModelWithoutAView()
         {
             Assert.Null(_app.Factory.GetViewForViewModel<IOrderViewModel>());
+            Assert.Null(_app.Factory.GetViewForViewModel<LedgerViewModel>());
             Assert.Contains(_app.Log.Lines, l => l.StartsWith("Error Failed to find view for"));
         }
 

@@ -219,6 +219,14 @@ namespace Mvvm.Core.Tests
             Assert.False(dialog.IsShowing);
             Assert.Same(home, Host.CurrentScreen);
 
+            // The notification overlay is no screen for NavigateHome to hide.
+            UserNotification.Send("Saved", null, NotificationSeverity.Success, NotificationPriority.Normal);
+
+            Assert.True(Host.NavigateHome());
+
+            Assert.True(home.IsShowing);
+            _app.Overlay.DismissCommand.Execute(null);
+
             pages[0].Show();
             Host.HomeIsOnStack = false;
 

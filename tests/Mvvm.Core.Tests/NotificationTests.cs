@@ -31,6 +31,7 @@ namespace Mvvm.Core.Tests
             Assert.Contains(nameof(viewModel.Progress), changed);
             Assert.Contains(nameof(viewModel.Status), changed);
             Assert.False(viewModel.CancelCommand.CanExecute(null));
+            Assert.False(viewModel.HasCancelCommand);
 
             var cancelledFirst = false;
             message.CancelCommand = new StrongRelayCommand(() => cancelledFirst = message.Cancelled);
@@ -39,6 +40,15 @@ namespace Mvvm.Core.Tests
             Assert.True(cancelledFirst);
             Assert.Equal("HideDialog:ProgressView", Presenter.Calls.Last());
             Assert.Contains("Debug Work done: Saving", _app.Log.Lines);
+
+            // A cancel command given before the dialog shows may change before anything binds.
+            var cancel = new StrongRelayCommand(() => { });
+            var waiting = new ProgressMessage("Waiting") {CancelCommand = cancel};
+            ((ScreenChangeMessage) waiting).Show();
+            cancel.RaiseCanExecuteChanged();
+
+            Assert.True(waiting.ViewModel.HasCancelCommand);
+            waiting.Hide();
         }
 
         [Fact]

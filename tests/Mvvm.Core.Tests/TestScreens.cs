@@ -3,7 +3,8 @@ using Mvvm.Core.ViewModel;
 
 namespace Mvvm.Core.Tests
 {
-    // View models stay internal, so the name convention's scan of this assembly finds only views.
+    // View models stay internal, so the name convention's scan of this assembly meets only the
+    // views and the two public view models below.
     internal class HomeViewModel : ScreenViewModel<ScreenChangeMessage<HomeViewModel>>
     {
         public ScreenChangeMessage<HomeViewModel> Loaded { get; private set; }
@@ -69,9 +70,27 @@ namespace Mvvm.Core.Tests
     {
     }
 
+    /// <summary>
+    /// A public view model that the name convention's scan meets before its view.
+    /// </summary>
+    public class InvoiceViewModel : ViewModelBase
+    {
+    }
+
+    /// <summary>
+    /// A public view model with no view.
+    /// </summary>
+    public class LedgerViewModel : ViewModelBase
+    {
+    }
+
     public abstract class BoundView : IView
     {
         public object DataContext { get; set; }
+    }
+
+    public class InvoiceView : BoundView
+    {
     }
 
     public class HomeView : BoundView

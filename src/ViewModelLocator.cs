@@ -15,7 +15,7 @@ namespace Mvvm.Core
     {
         private readonly Dictionary<Type, Type> _mappings = new Dictionary<Type, Type>();
         private readonly Dictionary<ViewModelKey, ICleanup> _viewModels = new Dictionary<ViewModelKey, ICleanup>();
-        private      IViewNavigation                        _viewFactory;
+        private IViewNavigation _viewHost;
 
         public ViewModelLocator(IAppServiceContainer container)
         {
@@ -42,7 +42,7 @@ namespace Mvvm.Core
         /// <summary>
         /// Resolved from the container on first use and cached; Dispose clears the cached host.
         /// </summary>
-        public IViewNavigation ViewHost => _viewFactory ?? (_viewFactory = Container.Get<IViewNavigation>());
+        public IViewNavigation ViewHost => _viewHost ?? (_viewHost = Container.Get<IViewNavigation>());
         #region IDisposable Members
 
         public void Dispose()
@@ -53,7 +53,7 @@ namespace Mvvm.Core
             ScreenChangerHub.ShowScreenRequested -= WhenShowScreenRequested;
             ScreenChangerHub.HideScreenRequested -= WhenHideScreenRequested;
 
-            _viewFactory = null;
+            _viewHost = null;
 
             Cleanup();
 
@@ -93,7 +93,7 @@ namespace Mvvm.Core
         {
             // This also disposes the shared container and clears WorkingMessage, so it ends the
             // locator rather than just emptying the cache.
-            foreach (var view in _viewModels.Values) view?.Cleanup();
+            foreach (var viewModel in _viewModels.Values) viewModel?.Cleanup();
 
             _viewModels.Clear();
 
@@ -107,8 +107,8 @@ namespace Mvvm.Core
             // Application clears every cached view model, whatever its context.
             if (viewContext == ViewContext.Application)
             {
-                foreach (var view in _viewModels.Values)
-                    view.Cleanup();
+                foreach (var viewModel in _viewModels.Values)
+                    viewModel.Cleanup();
                 _viewModels.Clear();
                 return;
             }
@@ -167,11 +167,11 @@ namespace Mvvm.Core
             // Any matches any context, and returns the first entry of that type.
             if (context == ViewContext.Any) //handles ANY Context grabs.
             {
-                foreach (var mappings in _viewModels)
+                foreach (var entry in _viewModels)
                 {
-                    if (!mappings.Key.Equals(key))
+                    if (!entry.Key.Equals(key))
                         continue;
-                    return mappings.Value;
+                    return entry.Value;
                 }
             }
 
@@ -210,12 +210,12 @@ namespace Mvvm.Core
             if (_viewModels == null)
                 return null;
 
-            foreach (var mappings in _viewModels)
+            foreach (var entry in _viewModels)
             {
-                if (!mappings.Value.Equals(viewModel))
+                if (!entry.Value.Equals(viewModel))
                     continue;
 
-                return mappings.Key.Context;
+                return entry.Key.Context;
             }
 
             return null;

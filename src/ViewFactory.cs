@@ -35,9 +35,9 @@ namespace Mvvm.Core
             // Creates a new instance on every call through the parameterless constructor;
             // Activator throws if the type has none.
             var view = viewType != null ? Activator.CreateInstance(viewType) : null;
-            if (view is IView)
+            if (view is IView createdView)
             {
-                return (IView) view;
+                return createdView;
             }
 
             if (view != null)
@@ -91,22 +91,21 @@ namespace Mvvm.Core
         private Type GetViewType(Type viewModelType)
         {
             Type type;
-            string lookZone;
+            string viewTypeName;
             // Registration wins over the convention; the registered view's own name then becomes
             // the cache key.
             if (_viewModelToView.ContainsKey(viewModelType))
             {
                 type = _viewModelToView[viewModelType];
-                lookZone = type.Name;
+                viewTypeName = type.Name;
             }
             else
             {
-                var viewTypeName = viewModelType.Name;
                 // Example: "OrderViewModel" gives "OrderView". Type.GetType with a bare name finds
                 // only a type with no namespace in the calling assembly or the core library, so
                 // usually the scan below runs.
-                lookZone = viewTypeName.Replace("ViewModel", "View");
-                type = _viewTypeCache.ContainsKey(lookZone) ? _viewTypeCache[lookZone] : Type.GetType(lookZone);
+                viewTypeName = viewModelType.Name.Replace("ViewModel", "View");
+                type = _viewTypeCache.ContainsKey(viewTypeName) ? _viewTypeCache[viewTypeName] : Type.GetType(viewTypeName);
             }
 
             // try to find the type if it wasn't found in the current assembly
@@ -124,25 +123,25 @@ namespace Mvvm.Core
                         _assemblyCache.Add(viewAssemblyName, assembly);
                     }
 
-                    foreach (var t1 in assembly.ExportedTypes)
+                    foreach (var exportedType in assembly.ExportedTypes)
                     {
                         // Prefix match first, then substring. The first exported type in
                         // enumeration order wins, so "OrderView" also matches "OrderViewHeader" if
                         // it comes first; the view model itself, which matches too, is skipped.
-                        if (t1.Name.StartsWith(lookZone) && t1 != viewModelType)
+                        if (exportedType.Name.StartsWith(viewTypeName) && exportedType != viewModelType)
                         {
-                            type = t1;
+                            type = exportedType;
                             break;
                         }
                     }
 
                     if (type == null)
                     {
-                        foreach (var t in assembly.ExportedTypes)
+                        foreach (var exportedType in assembly.ExportedTypes)
                         {
-                            if (t.Name.Contains(lookZone) && t != viewModelType)
+                            if (exportedType.Name.Contains(viewTypeName) && exportedType != viewModelType)
                             {
-                                type = t;
+                                type = exportedType;
                                 break;
                             }
                         }
@@ -163,11 +162,11 @@ namespace Mvvm.Core
             {
                 Logger.ErrorFormatted("Failed to find view for {0}", viewModelType);
             }
-            else if (!_viewTypeCache.ContainsKey(lookZone))
+            else if (!_viewTypeCache.ContainsKey(viewTypeName))
             {
                 // Keyed by name only, so view models with the same derived name share one cached
                 // view type.
-                _viewTypeCache.Add(lookZone, type);
+                _viewTypeCache.Add(viewTypeName, type);
             }
 
             return type;
@@ -177,12 +176,12 @@ namespace Mvvm.Core
             where TViewModel : ICleanup
             where TView : IView
         {
-            var selector = typeof(TViewModel);
+            var viewModelType = typeof(TViewModel);
             // Registering the same pair again is a no-op; mapping a view model to a different view
             // throws.
-            if (_viewModelToView.ContainsKey(selector))
+            if (_viewModelToView.ContainsKey(viewModelType))
             {
-                if (_viewModelToView[selector] != typeof(TView))
+                if (_viewModelToView[viewModelType] != typeof(TView))
                 {
                     throw new InvalidOperationException("ViewModel type was already registered previously");
                 }

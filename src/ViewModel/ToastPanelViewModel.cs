@@ -47,7 +47,7 @@ namespace Mvvm.Core.ViewModel
 
         private ICommand _toggleVisibilityCommand;
 
-        private bool _visibility;
+        private bool _isOut;
 
         private readonly object _locker = new object();
 
@@ -74,7 +74,7 @@ namespace Mvvm.Core.ViewModel
             get
             {
                 // The default applies until a positive value has been set.
-                return _autoHideTimeout.HasValue ? _autoHideTimeout.GetValueOrDefault() : TimeSpan.FromSeconds(DefaultTimeout);
+                return _autoHideTimeout ?? TimeSpan.FromSeconds(DefaultTimeout);
             }
 
             set
@@ -123,14 +123,14 @@ namespace Mvvm.Core.ViewModel
         {
             get
             {
-                return this._visibility;
+                return this._isOut;
             }
 
             set
             {
                 // The event fires only on a real change, because Set returns false when the value
                 // is unchanged.
-                if (Set(ref this._visibility, value))
+                if (Set(ref this._isOut, value))
                 {
                     this.RaiseIsOutChanged(value);
                 }
@@ -336,10 +336,10 @@ namespace Mvvm.Core.ViewModel
         public void DismissToast() {
             DismissToast(Current);
         }
-        private void DismissToast(ToastViewModel obj)
+        private void DismissToast(ToastViewModel toast)
         {
             if (RemoveOnDismiss) {
-                this.RemoveToast(obj);
+                this.RemoveToast(toast);
             }
         }
 
@@ -433,7 +433,7 @@ namespace Mvvm.Core.ViewModel
             this._lastToast = notification;
             lock (_locker)
             {
-                var task = Task.Run(() => {
+                Task.Run(() => {
                     TimeSpan timeout;
                     // Timeout order: the notification's own positive timeout; then 1.5x default
                     // for toasts with commands, when the panel setting is at or below default;

@@ -460,8 +460,8 @@ namespace Mvvm.Core
 				object viewObj = view;
 
 				// The presenter gets the wrapped inner view, not the wrapper.
-				if (view is ViewWrapper)
-					viewObj = ((ViewWrapper)view).View;
+				if (view is ViewWrapper wrapper)
+					viewObj = wrapper.View;
 
 				_presenter.ShowView(viewObj, request);
 
@@ -576,9 +576,9 @@ namespace Mvvm.Core
 			RaiseClosing();
 		}
 
-		private void OnBackNavigationRequested(BackNavigationArgs obj)
+		private void OnBackNavigationRequested(BackNavigationArgs args)
 		{
-			if (obj.IsBackNavigationRequested)
+			if (args.IsBackNavigationRequested)
 			{
 				_logger.Debug("Back navigation requested");
 				if (CanNavigateBack())
@@ -679,8 +679,8 @@ namespace Mvvm.Core
 
 			object viewPresented = view;
 
-			if (view is ViewWrapper)
-				viewPresented = ((ViewWrapper)view).View;
+			if (view is ViewWrapper wrapper)
+				viewPresented = wrapper.View;
 
 			_presenter.ShowDialog(viewPresented, request);
 

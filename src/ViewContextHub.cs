@@ -32,7 +32,7 @@ namespace Mvvm.Core
             var oldContext = CurrentContext;
             CurrentContext = context;
             // CurrentContext is already updated when handlers run.
-            RaiseLastViewContextChanged(sender, new ViewContextChangedEventArgs(oldContext, CurrentContext));
+            RaiseCurrentViewContextChanged(sender, new ViewContextChangedEventArgs(oldContext, CurrentContext));
         }
 
         public static void CleanViewContext(object sender, ViewContext context)
@@ -45,9 +45,9 @@ namespace Mvvm.Core
 
         public static event EventHandler<ViewContextChangedEventArgs> CurrentViewContextChanged;
 
-        private static void RaiseLastViewContextChanged(object sender, ViewContextChangedEventArgs context)
+        private static void RaiseCurrentViewContextChanged(object sender, ViewContextChangedEventArgs e)
         {
-            CurrentViewContextChanged?.Invoke(sender, context);
+            CurrentViewContextChanged?.Invoke(sender, e);
         }
 
         public static event EventHandler<ViewContext> ViewContextCleaned;

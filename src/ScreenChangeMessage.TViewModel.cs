@@ -32,8 +32,7 @@ namespace Mvvm.Core
 
         public override ViewModelBase GetViewModel()
         {
-            IViewNavigationControl @base = this;
-            return @base.ViewModel;
+            return ((IViewNavigationControl) this).ViewModel;
         }
 
         public override Type GetViewModelType()
